@@ -85,6 +85,7 @@ public class Fan : MonoBehaviour
 
         // The two coroutines call each other, so the fan keeps alternating for as long as the
         // object lives.
+        active = activeWithStart;
         if (activeWithStart)
             StartCoroutine(Active());
         else

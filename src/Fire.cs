@@ -19,17 +19,13 @@ public class Fire : MonoBehaviour, IPunObservable
     public bool contact;
 
     /// <summary>
-    /// Only true is ever written, so a frame where contact is false sends nothing while readers
-    /// still expect one value.
+    /// Writes contact every time, so the reading side always has its one value.
     /// </summary>
     public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
     {
         if (stream.IsWriting)
         {
-            if (contact)
-            {
-                stream.SendNext(contact);
-            }
+            stream.SendNext(contact);
         }
         else if (stream.IsReading)
         {
