@@ -44,6 +44,7 @@ public class Level
         camera.gameObject.AddComponent<CameraShake>();
         new GameObject("Audio Listener").AddComponent<AudioListener>();
         var platform = new GameObject("Platform") { tag = "Platform", layer = LayerMask.NameToLayer("Platform") };
+        composites['='] = platform;
         platform.AddComponent<CompositeCollider2D>();
 
         for (int row = 0; row < grid.Length; row++)
@@ -80,23 +81,25 @@ public class Level
     };
     private static readonly Dictionary<char, float> fanAngles = new Dictionary<char, float> { ['A'] = 0f, ['<'] = 90f, ['>'] = -90f, ['v'] = -180f };
 
+    private static readonly Dictionary<char, string> grounds = new Dictionary<char, string> { ['#'] = "Untagged", ['i'] = "Ice", ['s'] = "Sand", ['w'] = "Swamp" };
+    private readonly Dictionary<char, GameObject> composites = new Dictionary<char, GameObject>();
+
     private void Place(char c, int x, int y, GameObject platform)
     {
         var at = new Vector3(x + 0.5f, y + 0.5f, 0f);
-        if ("#isw".IndexOf(c) >= 0)
+        if (grounds.TryGetValue(c, out var tag) || c == '=')
         {
-            var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
-            ground.tag = c == 'i' ? "Ice" : c == 's' ? "Sand" : c == 'w' ? "Swamp" : "Untagged";
-            ground.transform.position = at;
-            ground.AddComponent<BoxCollider2D>();
-        }
-        else if (c == '=')
-        {
-            var part = Child(platform, "Platform part", 0f, 0f);
-            part.layer = platform.layer;
+            // Each kind of ground is one tilemap: a composite of its cells.
+            if (!composites.TryGetValue(c, out var owner))
+            {
+                owner = c == '=' ? platform : new GameObject(tag == "Untagged" ? "Ground" : tag) { tag = tag, layer = LayerMask.NameToLayer("Ground") };
+                owner.AddComponent<CompositeCollider2D>();
+                composites[c] = owner;
+            }
+            var part = Child(owner, "Tile", 0f, 0f);
+            part.layer = owner.layer;
             part.transform.position = at;
-            var box = Box(part, 1f, 0.25f, false, 0f, 0.375f);
-            box.usedByComposite = true;
+            Box(part, 1f, c == '=' ? 0.25f : 1f, false, 0f, c == '=' ? 0.375f : 0f).usedByComposite = true;
         }
         else if (c == 'P')
         {

@@ -229,10 +229,10 @@ namespace UnityEngine
             }
             var before = contacts;
             contacts = now;
-            foreach (var pair in now)
-                Send(pair.Key, pair.Value, before.ContainsKey(pair.Key) ? "Stay" : "Enter");
             foreach (var pair in before.Where(p => !now.ContainsKey(p.Key)))
                 Send(pair.Key, pair.Value, "Exit");
+            foreach (var pair in now)
+                Send(pair.Key, pair.Value, before.ContainsKey(pair.Key) ? "Stay" : "Enter");
         }
 
         private static void Send((Collider2D a, Collider2D b) pair, bool trigger, string phase)
