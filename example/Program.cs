@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Photon.Chat.UtilityScripts;
@@ -35,8 +36,9 @@ public static class Program
     }
 
     /// <summary>A small chat UI; after its first frame each channel label is hovered, clicked and
-    /// left, as the EventSystem would, through the raycast filters first.</summary>
-    public static ChatGui Chat(string appId, string[] channels, TextWriter log)
+    /// left, as the EventSystem would, through the raycast filters first; then the first label is
+    /// set inactive.</summary>
+    public static List<GameObject> Chat(string appId, string[] channels, TextWriter log)
     {
         Host.Reset("Chat");
         PhotonNetwork.PhotonServerSettings.AppSettings.AppIdChat = appId;
@@ -77,7 +79,7 @@ public static class Program
             labels[0].SetActive(false);
             log.WriteLine($"{labels[0].name} set inactive: raycast {(Raycast(labels[0]) ? "hits it" : "passes through")}");
         }
-        return gui;
+        return labels;
     }
 
     /// <summary>Whether the UI raycast may hit the object: every filter on it must agree.</summary>
