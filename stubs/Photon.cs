@@ -31,10 +31,7 @@ namespace Photon.Pun
         void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
     }
 
-    public struct PhotonMessageInfo
-    {
-        public Player Sender;
-    }
+    public struct PhotonMessageInfo { }
 
     public class PhotonStream
     {

@@ -73,9 +73,7 @@ namespace UnityEngine
     public sealed class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public struct RaycastHit2D
@@ -159,7 +157,6 @@ namespace UnityEngine
             if (ignore) { ignored.Add((collider1, collider2)); ignored.Add((collider2, collider1)); }
             else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
         }
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) => ignored.Contains((collider1, collider2));
 
         /// <summary>One step: forces, gravity and velocity move each dynamic body an axis at a time;
         /// a solid box it runs into stops it on that axis, one that moved into it pushes it out the
@@ -240,7 +237,7 @@ namespace UnityEngine
             foreach (var (self, other) in new[] { (pair.a, pair.b), (pair.b, pair.a) })
             {
                 if (!self) continue;
-                object argument = trigger ? (object)other : new Collision2D { collider = other, otherCollider = self };
+                object argument = trigger ? (object)other : new Collision2D { collider = other };
                 Host.Send(self.gameObject, (trigger ? "OnTrigger" : "OnCollision") + phase + "2D", argument);
             }
         }

@@ -148,7 +148,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour b && gameObject.activeInHierarchy && b.awoken) Host.Call(b, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => on && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

@@ -60,10 +60,12 @@ path greyPlatform loop 9,4 13,4";
     [Fact]
     public void EscapePausesTheRoomUntilPressedAgain()
     {
-        var level = Play.Map(".*5 Escape D*30", Map, "Ann");
+        var level = Play.Map(". Space .*3 Escape", Map, "Ann");
         var player = level.Player;
         var platform = Object.FindObjectOfType<MovingObjects>();
         Assert.True(NetworkManager.Instance.pause);
+        Assert.True(player.transform.position.y > 2f);
+        Play.Run(level, "D*30");
         Assert.Equal(3.5f, player.transform.position.x);
         Assert.Equal(1.45f, player.transform.position.y, 2);
         float x = platform.transform.position.x;
