@@ -62,8 +62,9 @@ public class Level
             return;
         }
         var settings = new GameObject("Settings");
-        settings.AddComponent<SettingsManager>().tNicknames = settings.AddComponent<Toggle>();
-        settings.GetComponent<Toggle>().isOn = nicknames;
+        var toggle = settings.AddComponent<Toggle>();
+        toggle.isOn = nicknames;
+        settings.AddComponent<SettingsManager>().tNicknames = toggle;
         var manager = new GameObject("NetworkManager");
         Networked(manager);
         manager.AddComponent<NetworkManager>().playerPrefab = prefabs["Player"];
@@ -233,7 +234,8 @@ public class Level
         Box(fan, 1.44f, 1f, true);
         Child(fan, "Particles", 0f, 0.5f).AddComponent<ParticleSystem>();
         fan.AddComponent<Fan>();
-        foreach (var networked in new[] { trampoline, fire, falling }) if (online) networked.AddComponent<PhotonView>();
+        if (online)
+            foreach (var networked in new[] { trampoline, fire, falling }) networked.AddComponent<PhotonView>();
 
         var dot = Prefab("PathDot");
         dot.AddComponent<SpriteRenderer>();

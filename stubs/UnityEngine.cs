@@ -61,7 +61,6 @@ namespace UnityEngine
         /// components sleep there until Instantiate clones them.</summary>
         public static GameObject Prefab(string name) => new GameObject(name, true);
 
-        internal GameObject Root => transform.parentT ? transform.parentT.gameObject.Root : this;
         public bool activeSelf => self;
         public bool activeInHierarchy => !destroyed && self && (transform.parentT ? transform.parentT.gameObject.activeInHierarchy : !outside);
 
@@ -132,7 +131,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
     }
 
     public class Behaviour : Component
