@@ -354,10 +354,8 @@ namespace UnityEngine
                     if (Runs(b)) Call(b, "OnDisable");
                     Call(b, "OnDestroy");
                 }
-                c.destroyed = true;
+                Forget(c);
                 c.gameObject.components.Remove(c);
-                components.Remove(c);
-                if (c is Collider2D col) colliders.Remove(col);
                 return;
             }
             var go = (GameObject)o;
@@ -368,11 +366,18 @@ namespace UnityEngine
                 foreach (var b in g.components.OfType<MonoBehaviour>().Where(b => b.awoken).ToList()) Call(b, "OnDestroy");
             foreach (var g in tree)
             {
-                foreach (var c2 in g.components) { c2.destroyed = true; components.Remove(c2); if (c2 is Collider2D col) colliders.Remove(col); }
+                g.components.ForEach(Forget);
                 g.destroyed = true;
                 objects.Remove(g);
             }
             if (go.transform.parentT) go.transform.parentT.children.Remove(go.transform);
+        }
+
+        private static void Forget(Component c)
+        {
+            c.destroyed = true;
+            components.Remove(c);
+            if (c is Collider2D col) colliders.Remove(col);
         }
 
         /// <summary>Calls a message the way Unity finds it: by name, on the class or any base
