@@ -132,7 +132,7 @@ public class PCMultiplayer : PlayerController, IPunObservable
                 case "Checkpoint":
                     // Checkpoint and finish go through RPCs to all clients, so only the owner's
                     // trigger counts.
-                    RoomController.Instance.photonView.RPC("SetCheckpoint", RpcTarget.All, collision.gameObject);
+                    RoomController.Instance.photonView.RPC("SetCheckpoint", RpcTarget.All, collision.transform.position);
                     break;
                 case "Finish":
                     // Disabling the finish collider stops this trigger from firing again on this

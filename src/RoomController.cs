@@ -23,10 +23,22 @@ public class RoomController : MonoBehaviour
         photonView = GetComponent<PhotonView>();
     }
 
-    [PunRPC]
     public void SetCheckpoint(GameObject checkpoint)
     {
         currentCheckpoint = checkpoint;
+    }
+
+    /// <summary>
+    /// The online form: a scene object can't be sent over the network, so the checkpoint is found
+    /// by its position.
+    /// </summary>
+    [PunRPC]
+    public void SetCheckpoint(Vector3 position)
+    {
+        foreach (GameObject checkpoint in GameObject.FindGameObjectsWithTag("Checkpoint"))
+        {
+            if (checkpoint.transform.position == position) { SetCheckpoint(checkpoint); }
+        }
     }
 
     /// <summary>

@@ -56,10 +56,15 @@ namespace Photon.Pun
         public Player Owner { get; internal set; }
         public bool IsMine => Owner == null ? PhotonNetwork.IsMasterClient : Owner.IsLocal;
 
+        /// <summary>Types Photon can send as RPC parameters; any other is refused when the call is sent.</summary>
+        private static readonly Type[] sendable = { typeof(byte), typeof(bool), typeof(short), typeof(int), typeof(long), typeof(float), typeof(double), typeof(string), typeof(Vector2), typeof(Vector3), typeof(Quaternion), typeof(Player) };
+
         /// <summary>Runs the [PunRPC] method on this object now when the target reaches this client;
         /// Others reach nobody, as nobody else is in the room.</summary>
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
+            var unsendable = parameters.FirstOrDefault(p => p != null && !sendable.Contains(p.GetType()));
+            if (unsendable != null) throw new ArgumentException("cannot serialize(): " + unsendable.GetType());
             bool here = target == RpcTarget.MasterClient ? PhotonNetwork.IsMasterClient : target != RpcTarget.Others && target != RpcTarget.OthersBuffered;
             if (!here) return;
             var found = GetComponents<MonoBehaviour>()
