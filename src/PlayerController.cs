@@ -653,9 +653,10 @@ public abstract class PlayerController : MonoBehaviour
     {
         goDown = true;
         ignorePlatformCollision = true;
-        // Collision is restored only after the down box has overlapped a platform while airborne
-        // and then cleared it. Until then goDown stays set and another drop can't start.
-        while (grounded || !checkPlatformForDown)
+        // Collision is restored after the down box has overlapped a platform while airborne and
+        // then cleared it, or at once when the player stands on ground with no platform in the box.
+        // Until then goDown stays set and another drop can't start.
+        while ((grounded && checkPlatformForDown) || (!grounded && !checkPlatformForDown))
         {
             yield return new WaitForFixedUpdate();
         }

@@ -77,6 +77,17 @@ public class PlayerTests
         Play.Run(level, "S .*40");
         Assert.Equal(1.45f, player.transform.position.y, 2);
         Assert.False(player.goDown);
+
+        // Down on ordinary ground drops through nothing, so the platform below the ledge still holds.
+        var onGround = Play.Map("S D*15 .*40", @"
+#           #
+#  P        #
+#####       #
+#    ====== #
+#           #
+#############");
+        Assert.False(onGround.Player.goDown);
+        Assert.Equal(3.45f, onGround.Player.transform.position.y, 2);
     }
 
     [Fact]
