@@ -176,9 +176,8 @@ public class Fan : MonoBehaviour
             {
                 player.inFanV = true;
 
-                // rotation.z here is a quaternion component, not an angle, so it is negative only
-                // for rotations between 180 and 360 degrees.
-                if (transform.rotation.z < 0f)
+                // The push follows the direction found from the fan's angle in Start.
+                if (direction == Vector2Int.down)
                     player.rigidbody2d.AddForceAtPosition(Vector2.down * fanSpeed * 10.0f, transform.forward, ForceMode2D.Impulse);
                 else
                     player.rigidbody2d.AddForceAtPosition(Vector2.up * fanSpeed * 10.0f, transform.forward, ForceMode2D.Impulse);
@@ -190,7 +189,7 @@ public class Fan : MonoBehaviour
 
                 // The horizontal push is a continuous force ten times larger than the vertical
                 // impulse factor, applied every physics step the player stays inside.
-                if (transform.rotation.z < 0f)
+                if (direction == Vector2Int.right)
                     player.rigidbody2d.AddForceAtPosition(Vector2.right * fanSpeed * 100f, transform.forward);
                 else
                     player.rigidbody2d.AddForceAtPosition(Vector2.left * fanSpeed * 100f, transform.forward);

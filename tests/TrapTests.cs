@@ -155,6 +155,30 @@ public class TrapTests
     }
 
     [Fact]
+    public void FanTurnedByAPositiveAngleBlowsTheWayItFaces()
+    {
+        var level = new Level(@"
+###########
+#    v    #
+#         #
+#         #
+#  P      #
+###########");
+        var fan = Object.FindObjectOfType<Fan>();
+        fan.transform.eulerAngles = new Vector3(0f, 0f, 180f);
+        fan.activeWithStart = true;
+        Play.Run(level, "D*12 Space .*10");
+        Assert.True(level.Player.inFanV);
+        Assert.True(level.Player.transform.position.y < 2f);
+
+        var side = new Level(Fans.Replace("P A  <", "> P   "));
+        Object.FindObjectOfType<Fan>().transform.eulerAngles = new Vector3(0f, 0f, 270f);
+        Play.Run(side, ".*210");
+        Assert.True(side.Player.inFanH);
+        Assert.True(side.Player.transform.position.x > 5.6f);
+    }
+
+    [Fact]
     public void FanActiveWithStartBlowsInItsFirstPeriod()
     {
         var level = new Level(Fans);
