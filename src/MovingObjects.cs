@@ -77,7 +77,7 @@ public class MovingObjects : MonoBehaviour
             pathMovement = GetComponentInParent<PathMovement>();
             if (pathMovement && NetworkManager.Instance)
             {
-                photonView.RPC("OnSpawn", RpcTarget.Others, pathMovement.GetComponent<PhotonView>().ViewID);
+                photonView.RPC("OnSpawn", RpcTarget.OthersBuffered, pathMovement.GetComponent<PhotonView>().ViewID);
             }
 
             // Якщо рухомий об'єкт - це голова з шипами - знаходження напрямку до точки

@@ -242,7 +242,7 @@ public abstract class PlayerController : MonoBehaviour
                 // so a ray touching on one side alone never triggers a hit.
                 if (h.pathMovement.toPointDirection == Vector2Int.left || h.pathMovement.toPointDirection == Vector2Int.right)
                 {
-                    if ((leftDownHit.distance <= 0.1f && rightDownHit.distance <= 0.1f) || (leftDownHit.distance <= 0.1f && rightTopHit.distance <= 0.1f) || (leftTopHit.distance <= 0.1f && rightDownHit.distance <= 0.1f))
+                    if ((leftDownHit.distance <= 0.1f && rightDownHit.distance <= 0.1f) || (leftTopHit.distance <= 0.1f && rightTopHit.distance <= 0.1f) || (leftDownHit.distance <= 0.1f && rightTopHit.distance <= 0.1f) || (leftTopHit.distance <= 0.1f && rightDownHit.distance <= 0.1f))
                     {
                         Hit(groundCheck);
                     }
