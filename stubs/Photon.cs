@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN (Photon.Pun, Photon.Realtime): this client alone in a local room in place
-// of the Photon server. Views with owners and IDs, RPCs run for the clients their target reaches,
-// instantiation of prefabs registered by name, and a stream that writes and reads values in order.
+// of the Photon server. Views with owners and IDs, RPCs run for the clients their target reaches
+// (parameters Photon can't serialize are refused), instantiation of prefabs registered by name, and
+// a stream that writes and reads values in order.
 using System;
 using System.Collections.Generic;
 using System.Linq;
