@@ -29,8 +29,7 @@ public class Fire : MonoBehaviour, IPunObservable
         }
         else if (stream.IsReading)
         {
-            var receivedFire = (bool)stream.ReceiveNext();
-            SetContact(receivedFire);
+            SetContact((bool)stream.ReceiveNext());
         }
     }
     
