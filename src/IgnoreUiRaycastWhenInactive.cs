@@ -9,6 +9,6 @@ public class IgnoreUiRaycastWhenInactive : MonoBehaviour, ICanvasRaycastFilter
     {
         // Objects that are inactive themselves or under an inactive parent never receive UI
         // raycast hits.
-        return base.gameObject.activeInHierarchy;
+        return this.gameObject.activeInHierarchy;
     }
 }
